@@ -1,0 +1,6 @@
+namespace Common.Entities;
+
+public enum Granularity
+{
+    Second, Minute, Hour, Day
+}

@@ -1,0 +1,6 @@
+namespace Common.Entities;
+
+public enum MeasurementUnit
+{
+    Percent, Gigabytes, Flat, None
+}

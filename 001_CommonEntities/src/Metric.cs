@@ -1,0 +1,13 @@
+namespace Common.Entities;
+
+public enum Metric
+{
+    Tiersvc,
+    Msxpsvc,
+    Hasvc,
+    LocalDrive,
+    AvailableMemory,
+    CpuUsage,
+    MediaInQueue,
+    DiskSpaceDecrease
+}

@@ -1,0 +1,9 @@
+using Common.Entities;
+
+namespace MonitoringService.Services.Contracts
+{
+    public interface ILicenseService
+    {
+        Task<LicenseInfo?> GetLicenseInfo(CancellationToken stoppingToken);
+    }
+}
