@@ -1,13 +1,16 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Text;
 using Microsoft.Extensions.Configuration;
 
 namespace MonitoringService.Tests;
 
-// Answers each GET with the JSON stored under its path (without the leading '/'), 404 where there is none.
+// Answers each GET with the JSON stored under its path (without the leading '/'), 404 where there is none;
+// keeps each POST's path and body and answers it 200.
 public class FakeApi : HttpMessageHandler, IHttpClientFactory
 {
     public const string ReceiveDataUrl = "http://tigerbridge.test/";
+    public const string SendDataUrl = "http://monitoring.test/data";
 
     private readonly Dictionary<string, string> _answers;
 
@@ -16,18 +19,25 @@ public class FakeApi : HttpMessageHandler, IHttpClientFactory
         _answers = answers;
     }
 
+    public ConcurrentQueue<(string Path, string Body)> Posts { get; } = new();
+
     public HttpClient CreateClient(string name) => new(this, disposeHandler: false);
 
     public static IConfiguration Configuration() => new ConfigurationBuilder()
-        .AddInMemoryCollection(new Dictionary<string, string?> { ["ReceiveDataUrl"] = ReceiveDataUrl })
+        .AddInMemoryCollection(new Dictionary<string, string?> { ["ReceiveDataUrl"] = ReceiveDataUrl, ["SendDataUrl"] = SendDataUrl })
         .Build();
 
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         var path = request.RequestUri!.AbsolutePath.TrimStart('/');
+        if (request.Method == HttpMethod.Post)
+        {
+            Posts.Enqueue((path, await request.Content!.ReadAsStringAsync(cancellationToken)));
+            return new HttpResponseMessage(HttpStatusCode.OK);
+        }
         var response = _answers.TryGetValue(path, out var json)
             ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") }
             : new HttpResponseMessage(HttpStatusCode.NotFound);
-        return Task.FromResult(response);
+        return response;
     }
 }
