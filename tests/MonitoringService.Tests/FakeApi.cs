@@ -35,9 +35,8 @@ public class FakeApi : HttpMessageHandler, IHttpClientFactory
             Posts.Enqueue((path, await request.Content!.ReadAsStringAsync(cancellationToken)));
             return new HttpResponseMessage(HttpStatusCode.OK);
         }
-        var response = _answers.TryGetValue(path, out var json)
+        return _answers.TryGetValue(path, out var json)
             ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") }
             : new HttpResponseMessage(HttpStatusCode.NotFound);
-        return response;
     }
 }
