@@ -51,6 +51,7 @@ public class DataService : IDataService
             totalMemoryMB, null, await GetLocalIPAddress(stoppingToken));
 
         var volumes = new List<Volume>();
+        Task<double?>? usedSpaceUpperThreshold = null;
         foreach (var drive in DriveInfo.GetDrives().Where(d => d.IsReady && d.DriveType == DriveType.Fixed))
         {
             var driveName = drive.Name.TrimEnd('\\');
@@ -63,7 +64,7 @@ public class DataService : IDataService
             var holdsSource = sources.Any(s => string.Equals(s.DriveLetter.TrimEnd('\\'), driveName, StringComparison.OrdinalIgnoreCase));
             volumes.Add(new Volume(drive.Name, drive.AvailableFreeSpace, (long)counters.Read.NextValue(),
                 (long)counters.Write.NextValue(), drive.TotalSize,
-                holdsSource ? await _sourceService.GetUsedSpaceUpperThreshold(stoppingToken) : null));
+                holdsSource ? await (usedSpaceUpperThreshold ??= _sourceService.GetUsedSpaceUpperThreshold(stoppingToken)) : null));
         }
 
         var sourceEntities = sources.Select(s => new Source { Path = s.DirPath, TargetInfos = s.Targets }).ToList();
