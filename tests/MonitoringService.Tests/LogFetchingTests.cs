@@ -8,8 +8,10 @@ namespace MonitoringService.Tests;
 
 public class LogFetchingTests
 {
-    [Fact]
-    public async Task PostsErrorsOfItsOwnLogAndTigerBridgeEntriesNewestFirst()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)] // the first post times out and is sent again
+    public async Task PostsErrorsOfItsOwnLogAndTigerBridgeEntriesNewestFirst(int postsToTimeOut)
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllText(Path.Combine(folder, "Monitoring Service.json"), """
@@ -20,7 +22,7 @@ public class LogFetchingTests
             [{"Level": 4, "TimeCreated": "2026-12-11T10:02:00Z", "ProviderName": "tiersvc", "TaskDisplayName": "Replication", "Description": "replicated"}]
             """);
         Environment.SetEnvironmentVariable("EVENTLOG_DIR", folder);
-        var api = new FakeApi(new() { ["license"] = """{"valid":true,"soft-serial-key":"KEY-1"}""" });
+        var api = new FakeApi(new() { ["license"] = """{"valid":true,"soft-serial-key":"KEY-1"}""" }, postsToTimeOut);
         var configuration = FakeApi.Configuration();
         var sourceService = new SourceService(NullLogger<SourceService>.Instance, api, configuration);
         var licenseService = new LicenseService(NullLogger<LicenseService>.Instance, api, configuration);

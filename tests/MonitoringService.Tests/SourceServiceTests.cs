@@ -9,11 +9,12 @@ public class SourceServiceTests
         new(NullLogger<SourceService>.Instance, new FakeApi(answers), FakeApi.Configuration());
 
     [Fact]
-    public async Task GetSourcesInfo_JoinsDriveLettersAndTargets()
+    public async Task GetSourcesInfo_JoinsDriveLettersAndTargetsAndSkipsNullSources()
     {
         var service = Create(new()
         {
-            ["sources"] = """["1","2"]""",
+            ["sources"] = """["1","3","2"]""",
+            ["sources/3"] = "null",
             ["sources/1"] = """{"id":"1","name":"Video","dir-path":"D:\\Video","volume-guid":"g1"}""",
             ["sources/2"] = """{"id":"2","name":"Other","dir-path":"F:\\Other","volume-guid":"unknown"}""",
             ["volumes"] = """[{"guid":"g1","drive-letter":"D:"},{"guid":"g2","drive-letter":"E:"}]""",

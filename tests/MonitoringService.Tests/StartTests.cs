@@ -21,7 +21,43 @@ public class StartTests
     };
 
     [Fact]
-    public async Task StartedServicePostsMonitoringDataWithSourcesLicenseAndServices()
+    public void StartedServicePostsMonitoringDataWithSourcesLicenseAndServices()
+    {
+        RunService(TigerBridge, (service, posts) =>
+        {
+            MonitoringData? found = null;
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (found == null && posts.TryTake(out var post, deadline - DateTime.UtcNow))
+            {
+                if (post.Path != "monitoring")
+                {
+                    continue;
+                }
+                var data = JsonSerializer.Deserialize<MonitoringData>(post.Body)!;
+                if (data.Sources.Count > 0 && data.LicenseInfo != null)
+                {
+                    found = data;
+                }
+            }
+
+            Assert.NotNull(found);
+            Assert.Equal(Granularity.Second, found.Granularity);
+            Assert.Equal("D:\\Video", Assert.Single(found.Sources).Path);
+            Assert.Equal("KEY-1", found.LicenseInfo!.SerialKey);
+            Assert.Equal(new[] { "tiersvc", "msxpsvc", "hasvc" }, found.Services.Select(s => s.ServiceName));
+        });
+    }
+
+    [Fact]
+    public void ServiceExitsWithAnErrorWhenCollectingMonitoringDataFails()
+    {
+        // A source on a volume that has no drive letter makes the collection throw.
+        var answers = new Dictionary<string, string>(TigerBridge) { ["volumes"] = """[{"guid":"g1","drive-letter":null}]""" };
+
+        RunService(answers, (service, posts) => Assert.True(service.WaitForExit(30_000) && service.ExitCode == 1));
+    }
+
+    private static void RunService(Dictionary<string, string> answers, Action<Process, BlockingCollection<(string Path, string Body)>> check)
     {
         var port = FreePort();
         using var listener = new HttpListener();
@@ -38,7 +74,7 @@ public class StartTests
                 {
                     posts.Add((path, await new StreamReader(context.Request.InputStream).ReadToEndAsync()));
                 }
-                else if (TigerBridge.TryGetValue(path, out var json))
+                else if (answers.TryGetValue(path, out var json))
                 {
                     context.Response.ContentType = "application/json";
                     await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(json));
@@ -64,26 +100,7 @@ public class StartTests
         service.BeginErrorReadLine();
         try
         {
-            MonitoringData? found = null;
-            var deadline = DateTime.UtcNow.AddSeconds(30);
-            while (found == null && posts.TryTake(out var post, deadline - DateTime.UtcNow))
-            {
-                if (post.Path != "monitoring")
-                {
-                    continue;
-                }
-                var data = JsonSerializer.Deserialize<MonitoringData>(post.Body)!;
-                if (data.Sources.Count > 0 && data.LicenseInfo != null)
-                {
-                    found = data;
-                }
-            }
-
-            Assert.NotNull(found);
-            Assert.Equal(Granularity.Second, found.Granularity);
-            Assert.Equal("D:\\Video", Assert.Single(found.Sources).Path);
-            Assert.Equal("KEY-1", found.LicenseInfo!.SerialKey);
-            Assert.Equal(new[] { "tiersvc", "msxpsvc", "hasvc" }, found.Services.Select(s => s.ServiceName));
+            check(service, posts);
         }
         finally
         {

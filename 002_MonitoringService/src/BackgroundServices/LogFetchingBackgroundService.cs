@@ -147,7 +147,7 @@ public class LogFetchingBackgroundService : BackgroundService
                     await Task.Delay(FromSeconds(2), stoppingToken);
                 }
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException { InnerException: TimeoutException })
             {
                 _logger.LogError(ex, "Error sending logs to API. Retry attempt: {RetryAttempt}", i);
             }

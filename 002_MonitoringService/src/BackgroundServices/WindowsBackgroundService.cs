@@ -43,12 +43,18 @@ namespace MonitoringService.BackgroundServices
                 Task producerTask = Task.Run(async () =>
                 {
                     using PeriodicTimer producerTimer = new PeriodicTimer(TimeSpan.FromSeconds(1));
-                    while (await producerTimer.WaitForNextTickAsync(stoppingToken) && !stoppingToken.IsCancellationRequested)
+                    try
                     {
-                        MonitoringData monitoringData = await dataService.CollectMonitoringData(stoppingToken);
-                        _monitoringData.TryAdd(monitoringData);
+                        while (await producerTimer.WaitForNextTickAsync(stoppingToken) && !stoppingToken.IsCancellationRequested)
+                        {
+                            MonitoringData monitoringData = await dataService.CollectMonitoringData(stoppingToken);
+                            _monitoringData.TryAdd(monitoringData);
+                        }
                     }
-                    _monitoringData.CompleteAdding();
+                    finally
+                    {
+                        _monitoringData.CompleteAdding();
+                    }
                 }, stoppingToken);
 
                 Task consumerTask = Task.Run(async () =>
@@ -130,7 +136,7 @@ namespace MonitoringService.BackgroundServices
                         }
                     }
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException { InnerException: TimeoutException })
                 {
                     _logger.LogError(ex, "Error sending monitoring data to API. Retry attempt: {RetryAttempt}", retry);
                 }

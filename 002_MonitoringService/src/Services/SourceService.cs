@@ -62,7 +62,7 @@ public class SourceService : ISourceService
             var result = await Task.WhenAll(sourceInfosTasks);
             var volumeInfos = await GetVolumeInfos(stoppingToken);
             List<SourceInfo> sourceInfos = new();
-            foreach (var sourceInfo in result) 
+            foreach (var sourceInfo in result.OfType<SourceInfo>()) 
             {
                 var volume = volumeInfos.FirstOrDefault(v => v.Guid == sourceInfo?.VolumeGuid);
                 if(volume != null && sourceInfo != null)
