@@ -6,7 +6,6 @@ using Common.Entities;
 using Microsoft.Extensions.Configuration;
 using MonitoringService.Services.Contracts;
 using static System.TimeSpan;
-using static System.Diagnostics.Eventing.Reader.EventLogQuery;
 
 namespace MonitoringService.BackgroundServices;
 public class LogFetchingBackgroundService : BackgroundService

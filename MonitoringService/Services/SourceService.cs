@@ -64,8 +64,8 @@ public class SourceService : ISourceService
             List<SourceInfo> sourceInfos = new();
             foreach (var sourceInfo in result.OfType<SourceInfo>()) 
             {
-                var volume = volumeInfos.FirstOrDefault(v => v.Guid == sourceInfo?.VolumeGuid);
-                if(volume != null && sourceInfo != null)
+                var volume = volumeInfos.FirstOrDefault(v => v.Guid == sourceInfo.VolumeGuid);
+                if(volume != null)
                 {
                     sourceInfo.DriveLetter = volume.DriveLetter;
                 }
@@ -80,7 +80,7 @@ public class SourceService : ISourceService
                     }
                 }
                 sourceInfos.Add(sourceInfo);
-            };
+            }
             return sourceInfos;
 
         } catch(Exception ex)
