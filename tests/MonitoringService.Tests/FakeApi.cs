@@ -25,6 +25,14 @@ public class FakeApi : HttpMessageHandler, IHttpClientFactory
 
     public HttpClient CreateClient(string name) => new(this, disposeHandler: false) { Timeout = TimeSpan.FromSeconds(1) };
 
+    public async Task WaitForFirstPost()
+    {
+        for (var i = 0; i < 100 && Posts.IsEmpty; i++)
+        {
+            await Task.Delay(100);
+        }
+    }
+
     public static IConfiguration Configuration() => new ConfigurationBuilder()
         .AddInMemoryCollection(new Dictionary<string, string?> { ["ReceiveDataUrl"] = ReceiveDataUrl, ["SendDataUrl"] = SendDataUrl })
         .Build();

@@ -30,10 +30,7 @@ public class LogFetchingTests
             new DataService(NullLogger<DataService>.Instance, sourceService), configuration, licenseService);
 
         await service.StartAsync(CancellationToken.None);
-        for (var i = 0; i < 100 && api.Posts.IsEmpty; i++)
-        {
-            await Task.Delay(100);
-        }
+        await api.WaitForFirstPost();
         await service.StopAsync(CancellationToken.None);
 
         Assert.True(api.Posts.TryPeek(out var post));

@@ -21,10 +21,7 @@ public class SendingTests
         using var service = new WindowsBackgroundService(NullLogger<WindowsBackgroundService>.Instance, api, configuration, services);
 
         await service.StartAsync(CancellationToken.None);
-        for (var i = 0; i < 100 && api.Posts.IsEmpty; i++)
-        {
-            await Task.Delay(100);
-        }
+        await api.WaitForFirstPost();
         await service.StopAsync(CancellationToken.None);
 
         Assert.Equal("data", api.Posts.First().Path);
